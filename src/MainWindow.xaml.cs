@@ -40,6 +40,9 @@ namespace PostInstaller
         internal bool GetVrpaths()
         {
             bool success = true;
+            // The list is read anew each run, so an Install after an Uninstall in the same window
+            // does not match entries that the Uninstall removed.
+            externalDrivers.Clear();
             string vrpaths = Path.Combine(Environment.GetEnvironmentVariable("LOCALAPPDATA"), "openvr\\openvrpaths.vrpath");
             success = File.Exists(vrpaths);
 
