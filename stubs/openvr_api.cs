@@ -6,17 +6,17 @@ namespace Valve.VR
 {
     public enum EVRInitError
     {
-        None = 0,
+        None,
     }
 
     public enum EVRApplicationType
     {
-        VRApplication_Utility = 3,
+        VRApplication_Utility,
     }
 
     public enum EVRSettingsError
     {
-        None = 0,
+        None,
     }
 
     public class CVRSettings
