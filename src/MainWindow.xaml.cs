@@ -191,8 +191,8 @@ namespace PostInstaller
         }
 
         /// <summary>
-        /// The tool is started and not waited for. Its exit code is never read, so success only
-        /// means the process was launched.
+        /// The tool is waited for, so runs do not edit SteamVR's paths file at the same time. Its
+        /// exit code is never read, so success only means the process ran.
         /// </summary>
         private static void RunVrpathreg(bool register, string vrpathreg, string walkinLib)
         {
@@ -200,11 +200,14 @@ namespace PostInstaller
             string args = (register ? " adddriver " : " removedriver ") + "\"" + walkinLib + "\"";
             D4Log.Log("Register driver (" + register + "): >>" + vrpathreg + "<<, >>" + args + "<<");
 
-            Process regp = new Process();
-            regp.StartInfo.FileName = vrpathreg;
-            regp.StartInfo.Arguments = args;
-            regp.StartInfo.CreateNoWindow = false;
-            regp.Start();
+            using (Process regp = new Process())
+            {
+                regp.StartInfo.FileName = vrpathreg;
+                regp.StartInfo.Arguments = args;
+                regp.StartInfo.CreateNoWindow = false;
+                regp.Start();
+                regp.WaitForExit();
+            }
         }
 
 
@@ -316,12 +319,17 @@ namespace PostInstaller
                     // here are kept.
                     string content2 = JsonConvert.SerializeObject(json, Formatting.Indented);
                     File.WriteAllText(steamConfigFile, content2);
+                    success = true;
                 }
             }
             catch (Exception ex)
             {
                 labelStatus.Foreground = Brushes.Red;
                 labelStatus.Content = "Error when saving SteamVR configuration:.\r\n" + ex.Message;
+            }
+            finally
+            {
+                Valve.VR.OpenVR.Shutdown();
             }
 
             return success;

@@ -1,7 +1,7 @@
 // Stand-in for SteamVR's OpenVR C# binding (openvr_api.cs) and its runtime, which these
 // machines lack. It holds only the members that MainWindow.RegisterMultipleDrivers calls.
-// Init loads no runtime and VRSettings() returns null, as SteamVR after 2.8.3 does, so the
-// installer writes steamvr.vrsettings through its JSON branch.
+// Init and Shutdown load and release no runtime, and VRSettings() returns null, as SteamVR
+// after 2.8.3 does, so the installer writes steamvr.vrsettings through its JSON branch.
 namespace Valve.VR
 {
     public enum EVRInitError
@@ -45,6 +45,10 @@ namespace Valve.VR
         }
 
         public static void Init(ref EVRInitError peError, EVRApplicationType eApplicationType)
+        {
+        }
+
+        public static void Shutdown()
         {
         }
     }
