@@ -142,7 +142,7 @@ namespace PostInstaller
                 // compared against the listed drivers.
                 walkinLib = Path.Combine(apppath, walkinLib);
 
-                bool registeredWithoutHash = false;
+                bool alreadyRegistered = false;
                 foreach (string extDriver in externalDrivers)
                 {
                     // Upper-casing both sides makes the match case-insensitive, as Windows paths
@@ -161,11 +161,11 @@ namespace PostInstaller
                     // below to avoid a duplicate entry.
                     if(isWalkinDriver && isCorrectHashDriver)
                     {
-                        registeredWithoutHash = true;
+                        alreadyRegistered = true;
                     }
                 }
 
-                if(register && !registeredWithoutHash)
+                if(register && !alreadyRegistered)
                 {
                     RunVrpathreg(register, vrpathreg, walkinLib);
                 } else if(!register)
@@ -228,25 +228,25 @@ namespace PostInstaller
                 // Otherwise the config file is edited directly below.
                 if(settings != null) // for SteamVR < 2.8.3
                 {
-                    EVRSettingsError ierrror = EVRSettingsError.None;
+                    EVRSettingsError settingsError = EVRSettingsError.None;
                     // The first sync loads current values. The final one writes the changes out.
-                    settings.Sync(true, ref ierrror);
+                    settings.Sync(true, ref settingsError);
 
-                    settings.SetBool("steamvr", "activateMultipleDrivers", true, ref ierrror);
+                    settings.SetBool("steamvr", "activateMultipleDrivers", true, ref settingsError);
 
-                    settings.SetBool("steamvr", "forceFadeOnBadTracking", false, ref ierrror);
+                    settings.SetBool("steamvr", "forceFadeOnBadTracking", false, ref settingsError);
 
-                    settings.SetString("trackers", "/devices/d4vr_tracker_1", "TrackerRole_LeftFoot", ref ierrror);
-                    settings.SetString("trackers", "/devices/d4vr_tracker_2", "TrackerRole_RightFoot", ref ierrror);
-                    settings.SetString("trackers", "/devices/d4vr_tracker_3", "TrackerRole_Waist", ref ierrror);
+                    settings.SetString("trackers", "/devices/d4vr_tracker_1", "TrackerRole_LeftFoot", ref settingsError);
+                    settings.SetString("trackers", "/devices/d4vr_tracker_2", "TrackerRole_RightFoot", ref settingsError);
+                    settings.SetString("trackers", "/devices/d4vr_tracker_3", "TrackerRole_Waist", ref settingsError);
 
-                    settings.SetBool("power", "pauseCompositorOnStandby", false, ref ierrror);
+                    settings.SetBool("power", "pauseCompositorOnStandby", false, ref settingsError);
 
-                    settings.SetString("steam.app.438100", "vive_tracker_left_foot_250820_CurrentURL", "vr-input-workshop://1530240885", ref ierrror);
-                    settings.SetString("steam.app.438100", "vive_tracker_right_foot_250820_CurrentURL", "vr-input-workshop://1530249527", ref ierrror);
-                    settings.SetString("steam.app.438100", "vive_tracker_waist_250820_CurrentURL", "vr-input-workshop://1530243739", ref ierrror);
+                    settings.SetString("steam.app.438100", "vive_tracker_left_foot_250820_CurrentURL", "vr-input-workshop://1530240885", ref settingsError);
+                    settings.SetString("steam.app.438100", "vive_tracker_right_foot_250820_CurrentURL", "vr-input-workshop://1530249527", ref settingsError);
+                    settings.SetString("steam.app.438100", "vive_tracker_waist_250820_CurrentURL", "vr-input-workshop://1530243739", ref settingsError);
 
-                    settings.Sync(true, ref ierrror);
+                    settings.Sync(true, ref settingsError);
                     success = true;
                 }
                 else // for SteamVR > 2.8.3 use the JSON directly.
