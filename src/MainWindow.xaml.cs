@@ -136,11 +136,9 @@ namespace PostInstaller
 
                 D4Log.Log("Found vrpathreg at : " + vrpathreg);
 
-                string apppath = AssemblyDirectory;
-                string walkinLib = VersionInfo.DriverVersionInfo.WalkinDriverDirectory;
                 // This full path under the installer's own folder is what gets registered and
                 // compared against the listed drivers.
-                walkinLib = Path.Combine(apppath, walkinLib);
+                string walkinLib = Path.Combine(AssemblyDirectory, VersionInfo.DriverVersionInfo.WalkinDriverDirectory);
 
                 bool alreadyRegistered = false;
                 foreach (string extDriver in externalDrivers)
@@ -174,8 +172,7 @@ namespace PostInstaller
                 }
 
                 labelStatus.Foreground = Brushes.Green;
-                string action = register ? "Components have been installed successfully." : "Components have been uninstalled successfully.";
-                labelStatus.Content = action;
+                labelStatus.Content = register ? "Components have been installed successfully." : "Components have been uninstalled successfully.";
                     
                 success = true;
             }
@@ -317,8 +314,7 @@ namespace PostInstaller
 
                     // The whole file is rewritten from the parsed object, so sections not touched
                     // here are kept.
-                    string content2 = JsonConvert.SerializeObject(json, Formatting.Indented);
-                    File.WriteAllText(steamConfigFile, content2);
+                    File.WriteAllText(steamConfigFile, JsonConvert.SerializeObject(json, Formatting.Indented));
                     success = true;
                 }
             }
