@@ -369,43 +369,38 @@ namespace PostInstaller
 
         private void Window_Initialized(object sender, EventArgs e)
         {
+            // Check if we have command line params:
+            string[] args = Environment.GetCommandLineArgs();
+            // Index 0 holds the executable path, so a flag only counts from index 1 on. If
+            // both /installer and /uninstaller are given, install wins.
+            bool instmode = Array.IndexOf(args, "/installer") > 0;
+            bool uinstmode = Array.IndexOf(args, "/uninstaller") > 0;
+            bool quiet = Array.IndexOf(args, "/quiet") > 0;
+
+            D4Log.Init(VersionInfo.DriverVersionInfo.logFileInstaller);
+            D4Log.Log($"Starting installer: {instmode}, {uinstmode}, {quiet}");
+            if (instmode || uinstmode)
             {
+                // Hide buttons
+                buttonRegister.Visibility = Visibility.Hidden;
+                buttonUnregister.Visibility = Visibility.Hidden;
 
-                // Check if we have command line params:
-                string[] args = Environment.GetCommandLineArgs();
-                // Index 0 holds the executable path, so a flag only counts from index 1 on. If
-                // both /installer and /uninstaller are given, install wins.
-                bool instmode = Array.IndexOf(args, "/installer") > 0;
-                bool uinstmode = Array.IndexOf(args, "/uninstaller") > 0;
-                bool quiet = Array.IndexOf(args, "/quiet") > 0;
-
-                D4Log.Init(VersionInfo.DriverVersionInfo.logFileInstaller);
-                D4Log.Log($"Starting installer: {instmode}, {uinstmode}, {quiet}");
-                if (instmode | uinstmode)
+                bool success = false;
+                // call the install/uninstall function
+                if (instmode)
                 {
-                    // Hide buttons
-                    buttonRegister.Visibility = Visibility.Hidden;
-                    buttonUnregister.Visibility = Visibility.Hidden;
-
-                    bool success = false;
-                    // call the install/uninstall function
-                    if (instmode)
-                    {
-                        success = RegisterDriver();
-                    } else
-                    {
-                        success = UnregisterDriver();
-                    }
+                    success = RegisterDriver();
+                } else
+                {
+                    success = UnregisterDriver();
+                }
 
 
-                    // Only a quiet, successful run closes itself. On failure the window stays open
-                    // so the red message can be read.
-                    if(success && quiet)
-                    {
-                        Application.Current.Shutdown();
-                    }
-
-
+                // Only a quiet, successful run closes itself. On failure the window stays open
+                // so the red message can be read.
+                if(success && quiet)
+                {
+                    Application.Current.Shutdown();
                 }
 
 
